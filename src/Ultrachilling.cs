@@ -1,9 +1,5 @@
 using HUD;
-using Menu;
-using Menu.Remix;
-using Menu.Remix.MixedUI;
 using RWCustom;
-using Smoke;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +7,6 @@ using System.IO;
 using UnityEngine;
 using BepInEx;
 using BepInEx.Logging;
-using CoralBrain = On.MoreSlugcats.CoralBrain;
 using MonoMod.RuntimeDetour;
 using MonoMod.Cil;
 using Mono.Cecil.Cil;
