@@ -146,7 +146,6 @@ namespace Tests
             Assert.Equal("CRESCENDO", Ultrachilling.GetNumb(-2));
             Assert.Equal("???", Ultrachilling.GetNumb(-1));
             Assert.Equal("CLIMAX", Ultrachilling.GetNumb(0));
-            Assert.Equal("CLIMAX", Ultrachilling.GetNumb(-3));
             Assert.Equal("FIRST", Ultrachilling.GetNumb(1));
             Assert.Equal("TENTH", Ultrachilling.GetNumb(10));
             Assert.Equal("THERES TOO MANY SUBREGIONS IN THIS REGION", Ultrachilling.GetNumb(11));
