@@ -222,8 +222,8 @@ namespace UltrakillTitles
         {
             string returnival = string.Empty;
             // This is the only override. It applies when the display name is "the rot" and the
-            // subregion name starts with "five pebbles".
-            if (sub.ToLowerInvariant() == "the rot" && subtest.StartsWith("five pebbles"))
+            // subregion name starts with "five pebbles", in any case.
+            if (sub.ToLowerInvariant() == "the rot" && subtest.ToLowerInvariant().StartsWith("five pebbles"))
                 returnival = "five pebbles";
             return returnival;
         }

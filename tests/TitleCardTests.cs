@@ -118,6 +118,8 @@ namespace Tests
 
             HUD.HUD hud = Host.Hud("SS", "White", 7, false, "", "The Rot", "five pebbles core");
             Assert.Equal("FIVE PEBBLES /// SECOND", Enter(hud, 2).lines[0]);
+            hud = Host.Hud("SS", "White", 7, false, "", "The Rot", "Five Pebbles Core");
+            Assert.Equal("FIVE PEBBLES /// SECOND", Enter(hud, 2).lines[0]);
         }
 
         [Fact]
