@@ -136,7 +136,7 @@ namespace UltrakillTitles
                                 // The text is translated first and the parentheses stripped
                                 // afterwards, so a translation that carries a parenthetical still
                                 // gets reduced.
-                                sub3 = RemoveParenthehuhuhuhu(Custom.rainWorld.inGameTranslator.Translate(sub3));
+                                sub3 = RemoveParentheses(Custom.rainWorld.inGameTranslator.Translate(sub3));
 
                                 // Index 1 of subRegions is used as the region's display name on
                                 // the first line of the card.
@@ -156,7 +156,7 @@ namespace UltrakillTitles
                                 }
                                 // The first line's name is chosen in this order: the file's "base"
                                 // entry, then the ManualTweaking override, then the region name.
-                                string w = Custom.rainWorld.inGameTranslator.Translate(basename != string.Empty ? basename : sub2 != string.Empty ? sub2 : regiobanme) + " /// " + (displeh ? Custom.rainWorld.inGameTranslator.Translate("CYCLE") + " " + cyclenumb.ToString() : Custom.rainWorld.inGameTranslator.Translate(GetNumb(subnumb)));
+                                string w = Custom.rainWorld.inGameTranslator.Translate(basename != string.Empty ? basename : sub2 != string.Empty ? sub2 : regiobanme) + " /// " + (displeh ? Custom.rainWorld.inGameTranslator.Translate("CYCLE") + " " + cyclenumb.ToString() : Custom.rainWorld.inGameTranslator.Translate(GetOrdinal(subnumb)));
                                 popup.InitiateMessage(w, sub3);
                             }
                             return true;
@@ -175,7 +175,7 @@ namespace UltrakillTitles
         /// Keeps the text after the first "(" and removes any ")" at either end. For example,
         /// "Outskirts (Drainage)" becomes "Drainage", and text with no "(" only loses its edge ")".
         /// </summary>
-        public static string RemoveParenthehuhuhuhu(string s)
+        public static string RemoveParentheses(string s)
         {
             if (s.Contains("("))
             {
@@ -185,7 +185,7 @@ namespace UltrakillTitles
             return s;
         }
 
-        public static string GetNumb(int i)
+        public static string GetOrdinal(int i)
         {
             // Values outside 1..10 fall through to this default: -2 gives CRESCENDO, -1 gives ???,
             // and 0 or any other negative gives CLIMAX. Values above 10 are replaced below.

@@ -143,14 +143,14 @@ namespace Tests
         }
 
         [Fact]
-        public void GetNumbNamesOrdinalsAndItsOutOfRangeValues()
+        public void GetOrdinalNamesOrdinalsAndItsOutOfRangeValues()
         {
-            Assert.Equal("CRESCENDO", Ultrachilling.GetNumb(-2));
-            Assert.Equal("???", Ultrachilling.GetNumb(-1));
-            Assert.Equal("CLIMAX", Ultrachilling.GetNumb(0));
-            Assert.Equal("FIRST", Ultrachilling.GetNumb(1));
-            Assert.Equal("TENTH", Ultrachilling.GetNumb(10));
-            Assert.Equal("THERES TOO MANY SUBREGIONS IN THIS REGION", Ultrachilling.GetNumb(11));
+            Assert.Equal("CRESCENDO", Ultrachilling.GetOrdinal(-2));
+            Assert.Equal("???", Ultrachilling.GetOrdinal(-1));
+            Assert.Equal("CLIMAX", Ultrachilling.GetOrdinal(0));
+            Assert.Equal("FIRST", Ultrachilling.GetOrdinal(1));
+            Assert.Equal("TENTH", Ultrachilling.GetOrdinal(10));
+            Assert.Equal("THERES TOO MANY SUBREGIONS IN THIS REGION", Ultrachilling.GetOrdinal(11));
         }
     }
 }
