@@ -68,16 +68,16 @@ namespace UltrakillTitles
         public static void SubregionTracker_UpdateIL(ILContext il)
         {
             ILCursor cursor = new ILCursor(il);
-            ILCursor fim = new ILCursor(il);
+            ILCursor labelCursor = new ILCursor(il);
             // The label is marked on the "ldarg.0; ldc.i4.0; stfld showCycleNumber" sequence. Both
             // cursors must match, or the method is left unchanged and only a log line is written.
-            ILLabel yap = fim.DefineLabel();
-            if (fim.TryGotoNext(
+            ILLabel skipStockText = labelCursor.DefineLabel();
+            if (labelCursor.TryGotoNext(
                 x => x.MatchLdarg(0),
                 x => x.MatchLdcI4(0),
                 x => x.MatchStfld("HUD.SubregionTracker", "showCycleNumber")))
             {
-                fim.MarkLabel(yap);
+                labelCursor.MarkLabel(skipStockText);
                 if (cursor.TryGotoNext(MoveType.AfterLabel,
                     x => x.MatchLdarg(0),
                     x => x.MatchLdfld("HUD.SubregionTracker", "counter"),
@@ -110,61 +110,61 @@ namespace UltrakillTitles
                             // display stays suppressed while a card is already up.
                             if (self.textPrompt.hud.parts.Find(x => x is UltrakillPopup) is UltrakillPopup popup && popup.fadeOut == 0f)
                             {
-                                int subnumb = i;
+                                int ordinal = i;
                                 string region = player.room.world.region.name;
-                                string[] sub = GetLineContainingSub(subname, region, player.SlugCatClass, out string basename);
+                                string[] fileLine = GetLineContainingSub(subname, region, player.SlugCatClass, out string baseName);
 
-                                string sub3 = subname;
+                                string title = subname;
                                 // File line forms: "name : 3 : Title" sets the ordinal to 3 and
                                 // the title to "Title". "name : Title" sets only the title. A
                                 // first field that cannot be parsed as an integer is used as the
                                 // title.
-                                if (sub != null)
+                                if (fileLine != null)
                                 {
-                                    if (sub.Length > 1)
+                                    if (fileLine.Length > 1)
                                     {
-                                        if (int.TryParse(sub[1], out int par))
+                                        if (int.TryParse(fileLine[1], out int fileOrdinal))
                                         {
-                                            if (sub.Length > 2) 
-                                                sub3 = sub[2];
-                                            subnumb = par;
+                                            if (fileLine.Length > 2) 
+                                                title = fileLine[2];
+                                            ordinal = fileOrdinal;
                                         }
                                         else
-                                            sub3 = sub[1];
+                                            title = fileLine[1];
                                     }
                                 }
                                 // The text is translated first and the parentheses stripped
                                 // afterwards, so a translation that carries a parenthetical still
                                 // gets reduced.
-                                sub3 = RemoveParentheses(Custom.rainWorld.inGameTranslator.Translate(sub3));
+                                title = RemoveParentheses(Custom.rainWorld.inGameTranslator.Translate(title));
 
                                 // Index 1 of subRegions is used as the region's display name on
                                 // the first line of the card.
-                                string regiobanme = player.room.world.region.subRegions[1];
-                                string sub2 = ManualTweaking(regiobanme, subname, region);
+                                string regionName = player.room.world.region.subRegions[1];
+                                string tweakedName = ManualTweaking(regionName, subname, region);
                                 // The cycle number is shown only in story sessions that were
                                 // loaded from a save and where the tracker wanted it. In every
                                 // other case the card falls back to the subregion ordinal.
-                                bool displeh = self.showCycleNumber && player.room.game.IsStorySession && player.room.game.manager.menuSetup.startGameCondition == ProcessManager.MenuSetup.StoryGameInitCondition.Load;
-                                int cyclenumb = player.room.game.GetStorySession.saveState.cycleNumber;
+                                bool showCycle = self.showCycleNumber && player.room.game.IsStorySession && player.room.game.manager.menuSetup.startGameCondition == ProcessManager.MenuSetup.StoryGameInitCondition.Load;
+                                int cycleNumber = player.room.game.GetStorySession.saveState.cycleNumber;
                                 // For Red outside Expedition mode the count shows cycles
                                 // remaining: for example, 19 total cycles minus cycle 5 displays
                                 // 14.
                                 if ((player.room.game.session as StoryGameSession).saveState.saveStateNumber == SlugcatStats.Name.Red && !Custom.rainWorld.ExpeditionMode)
                                 {
-                                    cyclenumb = RedsIllness.RedsCycles(player.room.game.GetStorySession.saveState.redExtraCycles) - cyclenumb;
+                                    cycleNumber = RedsIllness.RedsCycles(player.room.game.GetStorySession.saveState.redExtraCycles) - cycleNumber;
                                 }
                                 // The first line's name is chosen in this order: the file's "base"
                                 // entry, then the ManualTweaking override, then the region name.
-                                string w = Custom.rainWorld.inGameTranslator.Translate(basename != string.Empty ? basename : sub2 != string.Empty ? sub2 : regiobanme) + " /// " + (displeh ? Custom.rainWorld.inGameTranslator.Translate("CYCLE") + " " + cyclenumb.ToString() : Custom.rainWorld.inGameTranslator.Translate(GetOrdinal(subnumb)));
-                                popup.InitiateMessage(w, sub3);
+                                string firstLine = Custom.rainWorld.inGameTranslator.Translate(baseName != string.Empty ? baseName : tweakedName != string.Empty ? tweakedName : regionName) + " /// " + (showCycle ? Custom.rainWorld.inGameTranslator.Translate("CYCLE") + " " + cycleNumber.ToString() : Custom.rainWorld.inGameTranslator.Translate(GetOrdinal(ordinal)));
+                                popup.InitiateMessage(firstLine, title);
                             }
                             return true;
                         }
                         else
                             return false;
                     });
-                    cursor.Emit(OpCodes.Brtrue, yap);
+                    cursor.Emit(OpCodes.Brtrue, skipStockText);
                 }
                 else
                     logger.LogMessage("Oh naur " + il);
