@@ -50,10 +50,10 @@ namespace UltrakillTitles
                 // only inside this using block, so just the vcrosdmono font load goes through the
                 // replacement. Disposing the detour restores the stock parser for every other
                 // font.
-                using (Detour UltrakillBox = new Detour(typeof(FFont).GetMethod("LoadAndParseConfigFile", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public), new Action<FFont, float>(FixedLoadAndParseConfigFile).Method))
+                using (Detour fontParserDetour = new Detour(typeof(FFont).GetMethod("LoadAndParseConfigFile", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public), new Action<FFont, float>(FixedLoadAndParseConfigFile).Method))
                 {
-                    FAtlas atlus = Futile.atlasManager.LoadImage("Atlases/vcrosdmono");
-                    Futile.atlasManager.LoadFont("vcrosdmono", atlus.elements[0].name, "Atlases/vcrosdmono", 0f, 0f, new FTextParams(), 1f);
+                    FAtlas atlas = Futile.atlasManager.LoadImage("Atlases/vcrosdmono");
+                    Futile.atlasManager.LoadFont("vcrosdmono", atlas.elements[0].name, "Atlases/vcrosdmono", 0f, 0f, new FTextParams(), 1f);
                 }
                 On.HUD.HUD.InitSinglePlayerHud += HUD_InitSinglePlayerHud;
                 IL.HUD.SubregionTracker.Update += SubregionTracker_UpdateIL;
@@ -189,43 +189,43 @@ namespace UltrakillTitles
         {
             // Values outside 1..10 fall through to this default: -2 gives CRESCENDO, -1 gives ???,
             // and 0 or any other negative gives CLIMAX. Values above 10 are replaced below.
-            string returnival = i == -2 ? "CRESCENDO" : i == -1 ? "???" : "CLIMAX";
+            string result = i == -2 ? "CRESCENDO" : i == -1 ? "???" : "CLIMAX";
             switch(i)
             {
                 case 1:
-                    { returnival = "FIRST"; break; }
+                    { result = "FIRST"; break; }
                 case 2:
-                    { returnival = "SECOND"; break; }
+                    { result = "SECOND"; break; }
                 case 3:
-                    { returnival = "THIRD"; break; }
+                    { result = "THIRD"; break; }
                 case 4:
-                    { returnival = "FOURTH"; break; }
+                    { result = "FOURTH"; break; }
                 case 5:
-                    { returnival = "FIFTH"; break; }
+                    { result = "FIFTH"; break; }
                 case 6:
-                    { returnival = "SIXTH"; break; }
+                    { result = "SIXTH"; break; }
                 case 7:
-                    { returnival = "SEVENTH"; break; }
+                    { result = "SEVENTH"; break; }
                 case 8:
-                    { returnival = "EIGTH"; break; }
+                    { result = "EIGTH"; break; }
                 case 9:
-                    { returnival = "NINTH"; break; }
+                    { result = "NINTH"; break; }
                 case 10:
-                    { returnival = "TENTH"; break; }
+                    { result = "TENTH"; break; }
             }
             if (i > 10)
                 return "THERES TOO MANY SUBREGIONS IN THIS REGION";
-            return returnival;
+            return result;
         }
 
-        public static string ManualTweaking(string sub, string subtest, string region)
+        public static string ManualTweaking(string regionName, string subregion, string region)
         {
-            string returnival = string.Empty;
+            string result = string.Empty;
             // This is the only override. It applies when the display name is "the rot" and the
             // subregion name starts with "five pebbles", in any case.
-            if (sub.ToLowerInvariant() == "the rot" && subtest.ToLowerInvariant().StartsWith("five pebbles"))
-                returnival = "five pebbles";
-            return returnival;
+            if (regionName.ToLowerInvariant() == "the rot" && subregion.ToLowerInvariant().StartsWith("five pebbles"))
+                result = "five pebbles";
+            return result;
         }
 
 
@@ -234,17 +234,17 @@ namespace UltrakillTitles
         /// Looks for the slugcat-specific file "ultrakillsubtext-&lt;name&gt;.txt" first and falls
         /// back to the shared file. Each line is split on " : ".
         /// </summary>
-        public static string[] GetLineContainingSub(string sub, string region, SlugcatStats.Name filter, out string baseName)
+        public static string[] GetLineContainingSub(string subregion, string region, SlugcatStats.Name slugcat, out string baseName)
         {
             baseName = string.Empty;
-            string more = filter != null? "-" + filter.value : "";
-            string text = AssetManager.ResolveFilePath("World" + Path.DirectorySeparatorChar + region + Path.DirectorySeparatorChar + "ultrakillsubtext" + more + ".txt");
-            if (more != "" && !File.Exists(text))
-                text = AssetManager.ResolveFilePath("World" + Path.DirectorySeparatorChar + region + Path.DirectorySeparatorChar + "ultrakillsubtext.txt");
-            if (File.Exists(text))
+            string suffix = slugcat != null? "-" + slugcat.value : "";
+            string path = AssetManager.ResolveFilePath("World" + Path.DirectorySeparatorChar + region + Path.DirectorySeparatorChar + "ultrakillsubtext" + suffix + ".txt");
+            if (suffix != "" && !File.Exists(path))
+                path = AssetManager.ResolveFilePath("World" + Path.DirectorySeparatorChar + region + Path.DirectorySeparatorChar + "ultrakillsubtext.txt");
+            if (File.Exists(path))
             {
-                string[] aryay = File.ReadAllLines(text);
-                foreach (string line in aryay)
+                string[] lines = File.ReadAllLines(path);
+                foreach (string line in lines)
                 {
                     string[] split = Regex.Split(line, " : ");
                     // A "base" line seen before the match sets the base name; a "base" line that
@@ -254,7 +254,7 @@ namespace UltrakillTitles
                     {
                         baseName = split[1];
                     }
-                    if (split[0] == sub)
+                    if (split[0] == subregion)
                     {
                         // The first line whose first field equals the subregion name wins. If
                         // nothing matches, null is returned and the caller keeps its defaults.
