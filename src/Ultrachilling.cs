@@ -150,7 +150,7 @@ namespace UltrakillTitles
                                 // For Red outside Expedition mode the count shows cycles
                                 // remaining: for example, 19 total cycles minus cycle 5 displays
                                 // 14.
-                                if ((player.room.game.session as StoryGameSession).saveState.saveStateNumber == SlugcatStats.Name.Red && !Custom.rainWorld.ExpeditionMode)
+                                if (player.room.game.GetStorySession.saveState.saveStateNumber == SlugcatStats.Name.Red && !Custom.rainWorld.ExpeditionMode)
                                 {
                                     cycleNumber = RedsIllness.RedsCycles(player.room.game.GetStorySession.saveState.redExtraCycles) - cycleNumber;
                                 }
