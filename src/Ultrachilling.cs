@@ -189,43 +189,43 @@ namespace UltrakillTitles
         {
             // Values outside 1..10 fall through to this default: -2 gives CRESCENDO, -1 gives ???,
             // and 0 or any other negative gives CLIMAX. Values above 10 are replaced below.
-            string result = i == -2 ? "CRESCENDO" : i == -1 ? "???" : "CLIMAX";
+            string returnival = i == -2 ? "CRESCENDO" : i == -1 ? "???" : "CLIMAX";
             switch(i)
             {
                 case 1:
-                    { result = "FIRST"; break; }
+                    { returnival = "FIRST"; break; }
                 case 2:
-                    { result = "SECOND"; break; }
+                    { returnival = "SECOND"; break; }
                 case 3:
-                    { result = "THIRD"; break; }
+                    { returnival = "THIRD"; break; }
                 case 4:
-                    { result = "FOURTH"; break; }
+                    { returnival = "FOURTH"; break; }
                 case 5:
-                    { result = "FIFTH"; break; }
+                    { returnival = "FIFTH"; break; }
                 case 6:
-                    { result = "SIXTH"; break; }
+                    { returnival = "SIXTH"; break; }
                 case 7:
-                    { result = "SEVENTH"; break; }
+                    { returnival = "SEVENTH"; break; }
                 case 8:
-                    { result = "EIGTH"; break; }
+                    { returnival = "EIGTH"; break; }
                 case 9:
-                    { result = "NINTH"; break; }
+                    { returnival = "NINTH"; break; }
                 case 10:
-                    { result = "TENTH"; break; }
+                    { returnival = "TENTH"; break; }
             }
             if (i > 10)
                 return "THERES TOO MANY SUBREGIONS IN THIS REGION";
-            return result;
+            return returnival;
         }
 
         public static string ManualTweaking(string regionName, string subregion, string region)
         {
-            string result = string.Empty;
+            string returnival = string.Empty;
             // This is the only override. It applies when the display name is "the rot" and the
             // subregion name starts with "five pebbles", in any case.
             if (regionName.ToLowerInvariant() == "the rot" && subregion.ToLowerInvariant().StartsWith("five pebbles"))
-                result = "five pebbles";
-            return result;
+                returnival = "five pebbles";
+            return returnival;
         }
 
 
